@@ -81,9 +81,11 @@ namespace Ralbenex.Winfic.Starter
 
             if (!this.IsUpdaterLocal(this.UpdaterLocalZipPath))
             {
-                var client = new WebClient();
-                File.Delete(this.UpdaterLocalZipPath);
-                client.DownloadFile(this.UpdaterDownloadUri, this.UpdaterLocalZipPath);
+                using (var client = new WebClient())
+                {
+                    File.Delete(this.UpdaterLocalZipPath);
+                    client.DownloadFile(this.UpdaterDownloadUri, this.UpdaterLocalZipPath);
+                }
             }
 
             ZipFile.ExtractToDirectory(this.UpdaterLocalZipPath, this.LauncherDirectory);
