@@ -62,10 +62,10 @@ namespace Ralbenex.Winfic.Starter
             {
                 if (Environment.GetCommandLineArgs().Length > 1 && Environment.GetCommandLineArgs()[1] != "VCOMPTA")
                 {
-                    var host = new System.Uri(Environment.GetCommandLineArgs()[1]).Host;
+                    var host = new Uri(Environment.GetCommandLineArgs()[1]).Host;
                     return "http://" + host + "/EWinfic/" + this.UpdaterName + ".zip";
                 }
-                return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + this.UpdaterName + ".zip";
+                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + this.UpdaterName + ".zip";
             }
         }
 
