@@ -65,7 +65,7 @@ namespace Ralbenex.Winfic.Starter
                     var host = new Uri(Environment.GetCommandLineArgs()[1]).Host;
                     return "http://" + host + "/EWinfic/" + this.UpdaterName + ".zip";
                 }
-                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + this.UpdaterName + ".zip";
+                return this.LauncherDirectory + "\\" + this.UpdaterName + ".zip";
             }
         }
 
